@@ -265,8 +265,8 @@ namespace Solutions.Launcher.Core.Service
 				var url = config.BaseUrl + config.checkTokenEndpoint;
 				var request = new HttpRequestMessage(HttpMethod.Get, url);
 				var httpClient = ProxyService.GetInstance().GetHttpClient();
-				// Sets a one-second timeout on the shared client, which also affects later
-				// requests through it.
+				// Sets a one-second timeout on this client only; GetHttpClient gives a new client
+				// per call.
 				httpClient.Timeout = TimeSpan.FromSeconds(1);
 
 				httpClient.SendAsync(request).GetAwaiter().GetResult();
@@ -284,8 +284,8 @@ namespace Solutions.Launcher.Core.Service
 		{
 			var httpClient = ProxyService.GetInstance().GetHttpClient();
 			var config = LauncherLoginConfig.Get();
-			// Sets the default header on the shared client, so later requests from it carry this
-			// token too.
+			// Sets the default header on this client only; later clients from GetHttpClient do
+			// not carry this token.
 			httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
 
 			var url = config.BaseUrl + config.checkTokenEndpoint;

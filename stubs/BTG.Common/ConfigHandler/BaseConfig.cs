@@ -1,0 +1,7 @@
+// Stand-in for BTG.Common's BaseConfig: the base class of every settings class.
+namespace BTG.Common.ConfigHandler
+{
+	public class BaseConfig
+	{
+	}
+}
