@@ -110,9 +110,7 @@ namespace Solutions.Launcher.Core.Tools
 			{
 				foreach (string directory in Directory.GetDirectories(VersionsFolderPath))
 				{
-					// Assumes a backslash separator, so the name compares against InstanceName
-					// only on Windows-style paths.
-					var directoryName = directory.Replace(VersionsFolderPath + "\\", string.Empty);
+					var directoryName = Path.GetFileName(directory);
 					bool shallBeDeleted = true;
 					foreach (var userInstance in userInstances)
 					{
@@ -194,7 +192,7 @@ namespace Solutions.Launcher.Core.Tools
 			// An empty dictionary on download failure makes the second pass vacuous, but config
 			// files then fail lookup.
 			var shasToCheckByRemote = DownloadService.GetShasToCheck(appInstance.Version);
-			var configDir = Path.Combine(fullInstanceFolderPath, "config");
+			var configDir = Path.Combine(fullInstanceFolderPath, "Config");
 			if (!Directory.Exists(configDir))
 				return false;
 
