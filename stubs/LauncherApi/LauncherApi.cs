@@ -11,8 +11,8 @@ using System.Text.Json.Nodes;
 
 namespace LauncherApi
 {
-	public record UserRequest(string username, string origin);
-	public record LoginRequest(string username, List<string> password, string origin, string passcode);
+	public record UserRequest(string username);
+	public record LoginRequest(string username, List<string> password);
 
 	public static class LauncherApiServer
 	{
