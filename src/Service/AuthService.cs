@@ -265,11 +265,10 @@ namespace Solutions.Launcher.Core.Service
 				var url = config.BaseUrl + config.checkTokenEndpoint;
 				var request = new HttpRequestMessage(HttpMethod.Get, url);
 				var httpClient = ProxyService.GetInstance().GetHttpClient();
-				// Sets a one-second timeout on this client only; GetHttpClient gives a new client
-				// per call.
-				httpClient.Timeout = TimeSpan.FromSeconds(1);
+				// A one-second timeout for this request only, as the client is shared.
+				using var timeout = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(1));
 
-				httpClient.SendAsync(request).GetAwaiter().GetResult();
+				httpClient.SendAsync(request, timeout.Token).GetAwaiter().GetResult();
 				_log.Info("Proxy tested successfully.");
 				return true;
 			}
@@ -284,12 +283,11 @@ namespace Solutions.Launcher.Core.Service
 		{
 			var httpClient = ProxyService.GetInstance().GetHttpClient();
 			var config = LauncherLoginConfig.Get();
-			// Sets the default header on this client only; later clients from GetHttpClient do
-			// not carry this token.
-			httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
-
 			var url = config.BaseUrl + config.checkTokenEndpoint;
 			var request = new HttpRequestMessage(HttpMethod.Get, url);
+			// Sets the header on this request only, so later requests through the shared client
+			// do not carry this token.
+			request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
 			var result = httpClient.SendAsync(request).GetAwaiter().GetResult();
 			if (result.IsSuccessStatusCode)
 			{

@@ -45,12 +45,18 @@ namespace Solutions.Launcher.Core.Service
 					var fileStream = System.IO.File.Create(destinationPath);
 
 					// The file stream is closed before validation because GetFileSha1 opens the
-					// file again.
-					responseStream.CopyTo(fileStream);
-					responseStream.Close();
-					responseStream.Dispose();
-					fileStream.Close();
-					fileStream.Dispose();
+					// file again, and also when the copy fails.
+					try
+					{
+						responseStream.CopyTo(fileStream);
+					}
+					finally
+					{
+						responseStream.Close();
+						responseStream.Dispose();
+						fileStream.Close();
+						fileStream.Dispose();
+					}
 
 					if (ValidateDownloadedFile(shaFileUrl, destinationPath))
 					{

@@ -42,6 +42,8 @@ namespace Solutions.Launcher.Core.Tests
 		[Fact]
 		public void TestProxy_TrueWhileTheServerAnswers()
 		{
+			// The shared client has already sent a request.
+			AuthService.CheckToken("not-issued");
 			Assert.True(AuthService.TestProxy());
 		}
 

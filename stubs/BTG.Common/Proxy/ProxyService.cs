@@ -7,11 +7,11 @@ namespace BTG.Common.Proxy
 	public class ProxyService
 	{
 		private static readonly ProxyService _instance = new ProxyService();
-		private readonly HttpClientHandler _handler = new HttpClientHandler
+		private readonly HttpClient _httpClient = new HttpClient(new HttpClientHandler
 		{
 			UseProxy = true,
 			DefaultProxyCredentials = CredentialCache.DefaultCredentials,
-		};
+		});
 
 		public static ProxyService GetInstance()
 		{
@@ -19,11 +19,11 @@ namespace BTG.Common.Proxy
 		}
 
 		/// <summary>
-		/// A new client per call over one shared handler, so a caller's Timeout or default headers stay its own.
+		/// The one client shared by every caller.
 		/// </summary>
 		public HttpClient GetHttpClient()
 		{
-			return new HttpClient(_handler, false);
+			return _httpClient;
 		}
 	}
 }
