@@ -158,11 +158,11 @@ namespace Solutions.Launcher.Core.Service
 						// empties the whole result.
 						var stringArray = line.Split(new char[] { ' '}, StringSplitOptions.RemoveEmptyEntries);
 
-						var shasToCheck = stringArray[0].ToUpper();
+						var shaToCheck = stringArray[0].ToUpper();
 						var fileToCheck = stringArray[1];
 						if (!shas.TryGetValue(fileToCheck, out _))
 						{
-							shas.Add(fileToCheck, shasToCheck);
+							shas.Add(fileToCheck, shaToCheck);
 						}
 					}
 					return shas;
@@ -170,7 +170,7 @@ namespace Solutions.Launcher.Core.Service
 				else
 				{
 					_log.Error($"Request returned {result.StatusCode}");
-					return new Dictionary<string, string>(); ;
+					return new Dictionary<string, string>();
 				}
 			}
 			catch (Exception e)

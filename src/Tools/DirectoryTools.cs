@@ -51,10 +51,10 @@ namespace Solutions.Launcher.Core.Tools
 
 				// Parent of the instance folder, i.e. the versions folder; creating it means
 				// nothing is installed yet, so sync is needed.
-				var appiInStancePath = Path.GetDirectoryName(fullFolderPath);
-				if (!Directory.Exists(appiInStancePath))
+				var versionsFolderPath = Path.GetDirectoryName(fullFolderPath);
+				if (!Directory.Exists(versionsFolderPath))
 				{
-					Directory.CreateDirectory(appiInStancePath);
+					Directory.CreateDirectory(versionsFolderPath);
 					return true;
 				}
 
@@ -221,21 +221,21 @@ namespace Solutions.Launcher.Core.Tools
 
 			}
 			var localFiles = Directory.GetFiles(fullInstanceFolderPath, "*", SearchOption.AllDirectories);
-			foreach (var remoteNamesAndSha in shasToCheckByRemote)
+			foreach (var remoteNameAndSha in shasToCheckByRemote)
 			{
-				bool founded = false;
+				bool found = false;
 				foreach (var localFile in localFiles)
 				{
 					// Substring match, not exact: the built string only needs to contain the
 					// remote key somewhere.
-					bool endWith = ("." + localFile.Replace(fullInstanceFolderPath, string.Empty).Replace("\\", "/") + "/" + Path.GetFileName(localFile)).Contains(remoteNamesAndSha.Key);
-					if (endWith)
+					bool containsKey = ("." + localFile.Replace(fullInstanceFolderPath, string.Empty).Replace("\\", "/") + "/" + Path.GetFileName(localFile)).Contains(remoteNameAndSha.Key);
+					if (containsKey)
 					{
-						founded = true;
+						found = true;
 						break;
 					}
 				}
-				if (!founded)
+				if (!found)
 					return false;
 			}
 
