@@ -12,7 +12,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace Solutions.Launcher.Core.Service
 {
@@ -139,7 +142,7 @@ namespace Solutions.Launcher.Core.Service
 		/// <summary>
 		/// Returns true when the user has a TOTP device; false means an OTP will be generated.
 		/// </summary>
-		public static async System.Threading.Tasks.Task<bool> HaveDevice(string username)
+		public static async Task<bool> HaveDevice(string username)
 		{
 			try
 			{
@@ -164,12 +167,12 @@ namespace Solutions.Launcher.Core.Service
 
 					if (haveDeviceResponse.haveTotpDevice)
 					{
-						_log.Info($"User havedevice=true");
+						_log.Info("User havedevice=true");
 
 					}
 					else
 					{
-						_log.Info($"User havedevice=false. Generating OTP...");
+						_log.Info("User havedevice=false. Generating OTP...");
 					}
 					
 					return haveDeviceResponse.haveTotpDevice;
@@ -266,7 +269,7 @@ namespace Solutions.Launcher.Core.Service
 				var request = new HttpRequestMessage(HttpMethod.Get, url);
 				var httpClient = ProxyService.GetInstance().GetHttpClient();
 				// A one-second timeout for this request only, as the client is shared.
-				using var timeout = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(1));
+				using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(1));
 
 				httpClient.SendAsync(request, timeout.Token).GetAwaiter().GetResult();
 				_log.Info("Proxy tested successfully.");
@@ -287,7 +290,7 @@ namespace Solutions.Launcher.Core.Service
 			var request = new HttpRequestMessage(HttpMethod.Get, url);
 			// Sets the header on this request only, so later requests through the shared client
 			// do not carry this token.
-			request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+			request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
 			var result = httpClient.SendAsync(request).GetAwaiter().GetResult();
 			if (result.IsSuccessStatusCode)
 			{
