@@ -1,4 +1,4 @@
-// Stand-in for BTG.Common's ProxyService: HTTP clients that go through the system proxy.
+// Stand-in for BTG.Common's ProxyService: one HTTP client that goes through the system proxy.
 using System.Net;
 using System.Net.Http;
 
